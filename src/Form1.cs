@@ -22,14 +22,15 @@ namespace TrolleyPC
 		internal ListBox listData = new ListBox();     //Prijate zpravy
 		internal SerPort port;                          //Otevreny seriovy port
 		private const int BufferLenght = 1024;         //Velikost prijmoveho pufru
+		private readonly string[] names = { "Port", "Baudrate", "Start", "End", "Length" };   //Jmena nastaveni v registru
+		private readonly TextBox[] fields;             //Pole nastaveni ve stejnem poradi
 
 		public Form1()
 		{
 			Text = "TrolleyPC";
 			FlowLayoutPanel panel = new FlowLayoutPanel();
 			panel.Dock = DockStyle.Fill;
-			string[] names = { "Port", "Baudrate", "Start", "End", "Length" };
-			TextBox[] fields = { textPort, textBaudrate, textStart, textEnd, textLenght };
+			fields = new TextBox[] { textPort, textBaudrate, textStart, textEnd, textLenght };
 			for (int i = 0; i < names.Length; i++)
 			{
 				Label label = new Label();
@@ -75,11 +76,8 @@ namespace TrolleyPC
 				return;
 			}
 
-			Obecne.SetRegistr("Port", textPort.Text);
-			Obecne.SetRegistr("Baudrate", textBaudrate.Text);
-			Obecne.SetRegistr("Start", textStart.Text);
-			Obecne.SetRegistr("End", textEnd.Text);
-			Obecne.SetRegistr("Length", textLenght.Text);
+			for (int i = 0; i < names.Length; i++)
+				Obecne.SetRegistr(names[i], fields[i].Text);
 		}
 
 		private void buttonClose_Click(object sender, EventArgs e)
