@@ -88,8 +88,8 @@ namespace TrolleyPC
 			}
 			catch
 			{
-				// After a failed open _port is null, so later calls on this object throw until it
-				// is rebuilt.
+				// After a failed open _port is null: IsOpen reports false and the settings throw
+				// until it is rebuilt.
 				_port = null;
 				return false;
 			}
@@ -145,7 +145,7 @@ namespace TrolleyPC
 		/* Test, zda je port otevreny */
 		public bool IsOpen
 		{
-			get { return _port.IsOpen; }
+			get { return _port != null && _port.IsOpen; }
 		}
 
 		/* Zapis dat z pole znaku do outuputniho pufru seriovaho portu*/
@@ -202,7 +202,7 @@ namespace TrolleyPC
 				}
 
 				//Naplnim rawdata...
-				_port.Read(buffer, buferIndex, num);
+				num = _port.Read(buffer, buferIndex, num);
 				buferIndex = buferIndex + num;
 
 				//Mam prijmout uvodni znak zpravy
@@ -289,6 +289,9 @@ namespace TrolleyPC
 						return -1;
 					}
 
+					//Prazdny retezec je nalezen hned na pocatku, jako u indexOf()
+					if (token.Length == 0) return pocatek;
+
 					// The search covers the whole buffer, including cleared chars past buferIndex,
 					// not only what has been received.
 					int pos = Array.IndexOf(source, token[0], pocatek, source.Length - pocatek);
@@ -357,7 +360,7 @@ namespace TrolleyPC
 			{
 				MessageBox.Show("Serial port lost from system !!!", "TrolleyPC", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-				_port.Close();
+				if (_port != null) _port.Close();
 			}
 		}
 

@@ -132,6 +132,13 @@ namespace TrolleyPC.Tests
 		{
 			Assert.Equal("Error - port can not open !!!", Open(device.PortPath + "-none", "9600", "<", ">", ""));
 			Assert.Null(form.port);
+			// Port, ktery se neotevrel: hlasi zavreny, Send CRC hlasi chybu
+			SerPort lost = new SerPort(device.PortPath + "-none", 9600, "<", ">", 16);
+			Assert.False(lost.Open());
+			Assert.False(lost.IsOpen);
+			form.port = lost;
+			Assert.Equal("Serial port lost from system !!!", Click(form.buttonSendCRC));
+			form.port = null;
 			Assert.Null(Open(device.PortPath, "9600", "<", ">", ""));
 			SerPort port = form.port;
 			Assert.True(port.IsOpen);
@@ -156,6 +163,10 @@ namespace TrolleyPC.Tests
 		{
 			Open(device.PortPath, "9600", "#", "", "6");
 			Assert.Equal(new object[] { "#AB123" }, Receive("xx#AB1234yy"));
+			// Bez uvodniho znaku zacina zprava prvnim prijatym znakem
+			Click(form.buttonClose);
+			Open(device.PortPath, "9600", "", "", "3");
+			Assert.Equal(new object[] { "#AB123", "abc" }, Receive("abcd"));
 		}
 
 		[Fact]
