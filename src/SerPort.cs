@@ -303,15 +303,15 @@ namespace TrolleyPC
 					if ((source.Length - pos + 1) < token.Length) return -1;
 					//Je zbytek zdroje jeste dlouhy jako pozadovany retezec
 
-					bool ko = true;
+					bool shoda = true;
 					for (int i = 1; i < token.Length; i++)
 					{
 						//Cyklus musi zacinat od jednicky, protoze prvni pismeno uz je nalezeno i hledanem retezci
-						if (source[pos + i] != token[i]) ko = false;
+						if (source[pos + i] != token[i]) shoda = false;
 					}
 
 					//Pokud dojedeme do konce celeho cyklu, a pitva se shoduje, pak bylo nalezeno, co se hledalo...
-					if (ko) return pos;
+					if (shoda) return pos;
 					// After a partial match the search resumes one char later, so overlapping
 					// candidates are still tried.
 					pocatek = pos + 1;
