@@ -30,8 +30,7 @@ namespace TrolleyPC
 			int count = 0;
 			for (int i = 0; i < myProc.Length; i++)
 			  {
-			    	string processName =  myProc[i].ProcessName;
-				    if (processName == "TrolleyPC")
+				    if (myProc[i].ProcessName == "TrolleyPC")
 				      {
 					    count ++;
 				      }
