@@ -350,8 +350,8 @@ namespace TrolleyPC
 					}
 					b[lenght] = (byte)crc;
 					b[lenght + 1] = (byte)';';
-					b[lenght + 2] = (byte)13; // '\r'
-					b[lenght + 3] = (byte)10;  //'\n'
+					b[lenght + 2] = 13; // '\r'
+					b[lenght + 3] = 10;  //'\n'
 
 					if (_port.IsOpen) _port.Write(b, 0, b.Length);
 				}
